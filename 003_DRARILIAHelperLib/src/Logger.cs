@@ -41,7 +41,7 @@ namespace DRARILIA.HelperLib
         public Logger(Assembly asm, LoggerType type, bool outputDebugInfo = false)
         {
 
-            Init(asm, Path.Combine(Assembly.GetCallingAssembly().Location.Substring(0, Assembly.GetCallingAssembly().Location.LastIndexOf("\\")), "log"), type, outputDebugInfo);
+            Init(asm, Path.Combine(Path.GetDirectoryName(Assembly.GetCallingAssembly().Location), "log"), type, outputDebugInfo);
         }
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace DRARILIA.HelperLib
             if (enableParallelLogging != null && enableParallelLogging.ToLower().Equals("true"))
             {
 
-                string fileName = caller.Location.Substring(caller.Location.LastIndexOf("\\") + 1);
+                string fileName = Path.GetFileName(caller.Location);
                 path = Path.Combine(path, fileName);
 
             }
@@ -120,9 +120,9 @@ namespace DRARILIA.HelperLib
 
             AddToLog(LogLevel.Log, string.Format("Running in '{0}'", Environment.CurrentDirectory));
 
-            if (Environment.CurrentDirectory != caller.Location.Substring(0, caller.Location.LastIndexOf("\\")))
+            if (Environment.CurrentDirectory != Path.GetDirectoryName(caller.Location))
             {
-                AddToLog(LogLevel.Log, string.Format(".exe located at '{0}'", caller.Location.Substring(0, caller.Location.LastIndexOf("\\"))));
+                AddToLog(LogLevel.Log, string.Format(".exe located at '{0}'", Path.GetDirectoryName(caller.Location)));
             }
 
             AddToLog(LogLevel.Log, string.Format("Storing log at '{0}'", LoggingPath));
@@ -261,7 +261,7 @@ namespace DRARILIA.HelperLib
         private static object lockObject = new StackFrame();
         private bool logIsOpen = false;
 
-        public enum LoggerType { DayBased, InstanceOriented };
+        public enum LoggerType { DayBased, InstanceOriented, File = InstanceOriented };
 
         private LoggerType loggerType;
     }
@@ -269,5 +269,5 @@ namespace DRARILIA.HelperLib
     /// <summary>
     /// Marks different output levels mainly used while logging
     /// </summary>
-    public enum LogLevel { Log, Warning, Error }
+    public enum LogLevel { Log, Warning, Error, Info = Log, Normal = Log, DEBUG = Log, INFO = Log, WARNING = Warning, Critical = Error, ERROR = Error }
 }

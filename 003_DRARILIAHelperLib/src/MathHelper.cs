@@ -12,12 +12,12 @@ namespace DRARILIA.HelperLib
         /// <param name="min">Min value</param>
         /// <param name="max">Max value</param>
         /// <returns>Returns clamped value</returns>
-        public static int Clamp(int value, int min, int max)
+        public static T Clamp<T>(T value, T min, T max) where T : System.IComparable<T>
         {
-            if (value < min)
+            if (value.CompareTo(min) < 0)
                 return min;
 
-            if (value > max)
+            if (value.CompareTo(max) > 0)
                 return max;
 
             return value;

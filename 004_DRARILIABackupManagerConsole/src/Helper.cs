@@ -48,10 +48,10 @@ namespace DRARILIA.BackupManagerConsole
                             result = result.Substring(0, result.Length - 1);
                     }
                     else
-                        if (ch != '\r')
+                        if (ch != '\r' && ch != '\n')
                             result += ch;
-            } while (ch != '\r');
-            Console.ReadLine();
+            } while (ch != '\r' && ch != '\n');
+            if (ch != '\n') Console.ReadLine();
             Console.ForegroundColor = bColor;
             return result;
         }

@@ -337,13 +337,13 @@ namespace DRARILIA.BackupManagerCore
 								if (Directory.Exists(Settings.Files[j]))
 								{
 									string dirPath = Settings.Files[j];
-									while(dirPath.EndsWith("\\"))
+									while(dirPath.EndsWith(Path.DirectorySeparatorChar.ToString()))
 									{
-										dirPath = dirPath.Substring(0, dirPath.Length - 1); // Strip trailing "\"
+										dirPath = dirPath.Substring(0, dirPath.Length - 1); // Strip trailing separator
 									}
-									if(dirPath.Contains("\\"))
+									if(dirPath.Contains(Path.DirectorySeparatorChar.ToString()))
 									{
-										dirPath = dirPath.Substring(0, dirPath.LastIndexOf("\\"));
+										dirPath = dirPath.Substring(0, dirPath.LastIndexOf(Path.DirectorySeparatorChar));
 									}
 									extractPaths.Add(new DirectoryInfo(dirPath));
 									break;
@@ -530,9 +530,9 @@ namespace DRARILIA.BackupManagerCore
 						for (int i = 0; i < Settings.CachedRestore.Count; i++)
 						{
 							string cachedFileName = Settings.CachedRestore[i];
-							if (!string.IsNullOrEmpty(cachedFileName) && cachedFileName.Contains("\\"))
+							if (!string.IsNullOrEmpty(cachedFileName) && cachedFileName.Contains(Path.DirectorySeparatorChar.ToString()))
 							{
-								cachedFileName = cachedFileName.Substring(cachedFileName.LastIndexOf("\\") + 1);
+								cachedFileName = cachedFileName.Substring(cachedFileName.LastIndexOf(Path.DirectorySeparatorChar) + 1);
 								string currentPath = null;
 								for (int j = 0; j < foundFilesFromCache.Count; j++)
 								{

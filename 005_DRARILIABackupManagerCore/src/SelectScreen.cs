@@ -255,19 +255,19 @@ namespace DRARILIA.BackupManagerCore
                         for (int i = 0; i < lstView.Items.Count; i++)
                         {
                             var item = lstView.Items[i].Text;
-                            // Restore ticks compare only the part after the last backslash, so a
+                            // Restore ticks compare only the part after the last path separator, so a
                             // name ticked in one dated folder is ticked again in any folder
                             // holding a file of that name: a cached X:\a\docs.zip ticks
-                            // X:\b\docs.zip. Entries without a backslash never match.
-                            if (!string.IsNullOrEmpty(item) && item.Contains(@"\"))
+                            // X:\b\docs.zip. Entries without a separator never match.
+                            if (!string.IsNullOrEmpty(item) && item.Contains(Path.DirectorySeparatorChar.ToString()))
                             {
-                                item = item.Substring(item.LastIndexOf(@"\") + 1);
+                                item = item.Substring(item.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                                 for (int j = 0; j < Settings.CachedRestore.Count; j++)
                                 {
                                     var check = Settings.CachedRestore[j];
-                                    if (!string.IsNullOrEmpty(check) && check.Contains(@"\"))
+                                    if (!string.IsNullOrEmpty(check) && check.Contains(Path.DirectorySeparatorChar.ToString()))
                                     {
-                                        check = check.Substring(check.LastIndexOf(@"\") + 1);
+                                        check = check.Substring(check.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                                         if (item.Equals(check))
                                         {
                                             lstView.Items[i].Checked = true;
@@ -375,7 +375,7 @@ namespace DRARILIA.BackupManagerCore
         /// </summary>
         public enum BackupType
         {
-            Backup, Restore
+            Backup, Restore, BACKUP = Backup, RESTORE = Restore
         }
 
         #endregion

@@ -15,7 +15,12 @@ namespace DRARILIA.Sierra.Storage
         /// <summary>
         /// Predefined directory for user-specific content.
         /// </summary>
-        User
+        User,
+
+        /// <summary>
+        /// The local file system: an absolute path stays as given, a relative one starts at the working directory.
+        /// </summary>
+        Local
     }
 
     /// <summary>

@@ -31,7 +31,7 @@ namespace DRARILIA.Sierra.Storage
                     File.WriteAllLines(location, filePath, lines);
                     break;
                 case StorageType.SharpSerializer:
-                    using (FileStream stream = System.IO.File.OpenWrite(target))
+                    using (FileStream stream = System.IO.File.Create(target))
                     {
                         var settings = new SharpSerializerXmlSettings();
                         settings.IncludeAssemblyVersionInTypeName = false;

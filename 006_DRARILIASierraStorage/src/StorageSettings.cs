@@ -21,6 +21,8 @@ namespace DRARILIA.Sierra.Storage
                     return Path.Combine(_assemblyPath, ContentDirectory);
                 case Location.User:
                     return _userPath;
+                case Location.Local:
+                    return Environment.CurrentDirectory;
             }
 
             throw new ArgumentException("location");

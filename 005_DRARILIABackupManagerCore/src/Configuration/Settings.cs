@@ -17,7 +17,7 @@ namespace DRARILIA.BackupManagerCore.Configuration
         private static readonly string s = "SALT_PLACEHOLDER";
         private static readonly int it = 3;
         private static SettingsData settings = new SettingsData();
-        public static string path = Path.Combine(Assembly.GetExecutingAssembly().Location.Substring(0, Assembly.GetExecutingAssembly().Location.LastIndexOf(@"\")), AppDomain.CurrentDomain.FriendlyName + ".dat");
+        public static string path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), AppDomain.CurrentDomain.FriendlyName + ".dat");
 
         #region Properties
 

@@ -11,5 +11,9 @@ namespace DRARILIA.BackupManager.Caliburn.Micro
 	/// </summary>
 	public partial class ShellView : Window
 	{
+		public ShellView()
+		{
+			InitializeComponent();
+		}
 	}
 }

@@ -173,7 +173,8 @@ namespace DRARILIA.CryptoLibrary {
                 decryptionArray = null;
             }
             finally {
-                if (cryptoStream != null) cryptoStream.Close();
+                // A final block that failed to decrypt would throw again on Close.
+                if (cryptoStream != null && decryptionArray != null) cryptoStream.Close();
                 if (memoryStream != null) memoryStream.Close();
                 if (aes != null) aes.Clear();
             }

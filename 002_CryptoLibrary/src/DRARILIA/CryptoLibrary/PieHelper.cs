@@ -55,9 +55,9 @@ namespace DRARILIA.CryptoLibrary
             {
                 if (!Sierra.Storage.File.Exists(Location.Local, file))
                 {
-                    if (file.Contains("\\"))
+                    if (file.Contains(Path.DirectorySeparatorChar.ToString()))
                     {
-                        Sierra.Storage.Directory.CreateDirectory(Location.Local, file.Substring(0, file.LastIndexOf("\\")));
+                        Sierra.Storage.Directory.CreateDirectory(Location.Local, file.Substring(0, file.LastIndexOf(Path.DirectorySeparatorChar)));
                     }
                     Sierra.Storage.File.WriteAllText(Location.Local, file, string.Empty);
                 }
