@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Windows;
 using Caliburn.Micro;
+using DRARILIA.BackupManager.Caliburn.Micro;
 using DRARILIA.BackupManager.ViewModels;
 using DRARILIA.HelperLib;
 
@@ -21,7 +22,7 @@ namespace DRARILIA.BackupManager
 		protected override void Configure()
 		{
 			// The main window is ShellView, not the MainView that the naming convention looks for.
-			ViewLocator.NameTransformer.AddRule("^" + Regex.Escape(typeof(MainViewModel).FullName) + "$", typeof(Caliburn.Micro.ShellView).FullName);
+			ViewLocator.NameTransformer.AddRule("^" + Regex.Escape(typeof(MainViewModel).FullName) + "$", typeof(ShellView).FullName);
 		}
 
 		protected override void OnStartup(object sender, StartupEventArgs e)

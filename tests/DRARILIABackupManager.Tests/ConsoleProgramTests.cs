@@ -1,6 +1,5 @@
 using System.IO;
 using DRARILIA.BackupManagerCore.Configuration;
-using DRARILIA.HelperLib;
 using Xunit;
 
 namespace DRARILIABackupManager.Tests
@@ -91,17 +90,6 @@ namespace DRARILIABackupManager.Tests
             Assert.Contains("Finished backing up", output);
             string dated = Assert.Single(Directory.GetDirectories(destination));
             Assert.Equal(Path.Combine(dated, "docs.zip"), Assert.Single(Directory.GetFiles(dated)));
-        }
-    }
-
-    internal class NullLogger : ILogger
-    {
-        public void AddToLog(LogLevel level, string message, params object[] param)
-        {
-        }
-
-        public void CloseLog()
-        {
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using DRARILIA.BackupManagerCore.Configuration;
+using DRARILIA.HelperLib;
 using Xunit;
 
 // Settings and BackupHelper are static: one test at a time.
@@ -85,6 +86,17 @@ namespace DRARILIABackupManager.Tests
                 Assert.Equal(0, process.ExitCode);
                 return output.Result;
             }
+        }
+    }
+
+    internal class NullLogger : ILogger
+    {
+        public void AddToLog(LogLevel level, string message, params object[] param)
+        {
+        }
+
+        public void CloseLog()
+        {
         }
     }
 }
