@@ -14,6 +14,8 @@ namespace DRARILIABackupManager.Tests
     {
         private readonly string folder = TestSupport.NewFolder();
         private readonly List<string> messages = new List<string>();
+        private readonly List<int> encryption = new List<int>();
+        private readonly List<int> decryption = new List<int>();
 
         private static string Hex(byte[] hash)
         {
@@ -69,6 +71,8 @@ namespace DRARILIABackupManager.Tests
             File.WriteAllBytes(plain, Enumerable.Range(0, 5000).Select(i => (byte)i).ToArray());
             helper = new PieHelper();
             helper.MessageOutput += (sender, e) => messages.Add(e.Message);
+            helper.EncryptionProgress += (sender, e) => encryption.Add((int)sender);
+            helper.DecryptionProgress += (sender, e) => decryption.Add((int)sender);
             string pie = Path.Combine(folder, "out", "plain.pie");
             Assert.True(helper.Encrypt(new NullLogger(), plain, pie, "password", "salt", 2));
             return pie;
@@ -79,12 +83,7 @@ namespace DRARILIABackupManager.Tests
         {
             string plain;
             PieHelper helper;
-            List<int> encryption = new List<int>();
-            List<int> decryption = new List<int>();
             string pie = NewPie(out plain, out helper);
-            helper.EncryptionProgress += (sender, e) => encryption.Add((int)sender);
-            helper.DecryptionProgress += (sender, e) => decryption.Add((int)sender);
-            Assert.True(helper.Encrypt(new NullLogger(), plain, pie, "password", "salt", 2));
 
             byte[] bytes = File.ReadAllBytes(pie);
             Assert.Equal(1, BitConverter.ToInt32(bytes, 0));

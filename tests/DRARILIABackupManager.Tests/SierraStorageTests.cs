@@ -89,7 +89,7 @@ namespace DRARILIABackupManager.Tests
             SierraFile.Delete(Location.User, file);
             Assert.False(SierraFile.Exists(Location.User, file));
             Assert.True(SierraFile.Exists(Location.User, Path.Combine(folder, "y.b")));
-            System.IO.Directory.Delete(new StorageSettings(string.Empty).GetPath(Location.User) + Path.DirectorySeparatorChar + name, true);
+            System.IO.Directory.Delete(Path.Combine(new StorageSettings(string.Empty).GetPath(Location.User), name), true);
         }
 
         [Fact]
