@@ -76,7 +76,7 @@ namespace DRARILIA.HelperLib
 
             string enabledebug = ConfigurationManager.AppSettings.Get("Logger.EnableDebugInfo");
 
-            OutputDebugInfo = (enabledebug != null && enabledebug.ToLower().Equals("true"));
+            OutputDebugInfo = enabledebug != null ? enabledebug.ToLower().Equals("true") : outputDebugInfo;
 
             loggerType = type;
             logIsOpen = true;
@@ -214,7 +214,8 @@ namespace DRARILIA.HelperLib
         {
             if (!String.IsNullOrEmpty(formatedMessage))
             {
-                PerformLogging(lvl, String.Format(formatedMessage, args));
+                // Without arguments the message is logged as it is, braces included.
+                PerformLogging(lvl, args == null || args.Length == 0 ? formatedMessage : String.Format(formatedMessage, args));
             }
         }
 

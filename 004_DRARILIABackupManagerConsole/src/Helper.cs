@@ -35,7 +35,8 @@ namespace DRARILIA.BackupManagerConsole
             char ch;
             do
             {
-                ch = (char)Console.Read();
+                int read = Console.Read();
+                ch = read == -1 ? '\n' : (char)read; // end of input ends the entry as Enter does
                 if (ch == '!')
                 {
                     result = null;

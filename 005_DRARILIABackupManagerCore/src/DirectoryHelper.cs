@@ -3,7 +3,8 @@
  * written as one string separated by "|". The string form of GetFiles does the search, calling
  * Directory.GetFiles once per pattern and merging results without duplicates. The params forms
  * join their non-empty patterns with "|" and pass the result on. GetFilesAsSystemInfo checks that
- * the directory exists, then wraps the .zip and .pie files it finds as FileInfo objects.
+ * the directory exists, then wraps the files matching its patterns, or the .zip and .pie files
+ * when none is given, as FileInfo objects.
  */
 using System;
 using System.Collections.Generic;
@@ -109,7 +110,7 @@ namespace DRARILIA.BackupManagerCore
         /// Get all the file path (returned as <see cref="FileSystemInfo"/>) for the given directory path.
         /// </summary>
         /// <param name="path">Directory path to search.</param>
-        /// <param name="searchPattern">Search pattern to filter the files if null no filtering will be used.</param>
+        /// <param name="searchPattern">Search pattern to filter the files; if null or empty the .zip and .pie files are found.</param>
         /// <returns><see cref="List<FileSystemInfo>">List</see> of all files that matched the search.</returns>
         public static List<FileSystemInfo> GetFilesAsSystemInfo(string path, string searchPattern)
         {
@@ -119,8 +120,8 @@ namespace DRARILIA.BackupManagerCore
             // removed; a missing folder gives an empty list.
             if (Directory.Exists(path))
             {
-                // Get only defaults..
-                var files = GetFiles(path, "*.zip|*.pie");
+                // Without a pattern get only defaults..
+                var files = GetFiles(path, string.IsNullOrEmpty(searchPattern) ? "*.zip|*.pie" : searchPattern);
 
                 if (files != null && files.Length > 0)
                 {

@@ -98,6 +98,10 @@ namespace DRARILIABackupManager.Tests
             Assert.Equal("beta", File.ReadAllText(Path.Combine(docs, "sub", "b.txt")));
             Assert.Equal("note", File.ReadAllText(note));
             Assert.Equal(2, Settings.CachedRestore.Count);
+
+            // Archives are found by the default patterns; a given pattern finds its own files.
+            MethodInfo getFiles = typeof(BackupHelper).Assembly.GetType("DRARILIA.BackupManagerCore.DirectoryHelper").GetMethod("GetFilesAsSystemInfo", new[] { typeof(string), typeof(string) });
+            Assert.Equal(new[] { note }, ((List<FileSystemInfo>)getFiles.Invoke(null, new object[] { sources, "*.txt" })).Select(f => f.FullName));
         }
 
         [Fact]

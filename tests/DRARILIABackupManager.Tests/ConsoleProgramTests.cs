@@ -18,6 +18,9 @@ namespace DRARILIABackupManager.Tests
             Assert.Contains("Nothing specified, cannot proceed.", output);
             Assert.Equal(2, output.Split(new[] { "Requested help..." }, System.StringSplitOptions.None).Length - 1);
             Assert.Contains("/nojunction :", output);
+
+            // At the end of input the program ends, as after quit.
+            TestSupport.RunConsole(folder, string.Empty, "/?\n");
         }
 
         [Fact]
@@ -74,6 +77,12 @@ namespace DRARILIABackupManager.Tests
             Assert.Contains("Discard all changes? Y/N?", output);
             Assert.True(Settings.Load(new NullLogger()));
             Assert.Equal(new[] { note }, Settings.Files);
+
+            // Input that ends at any question of the menu ends the program too.
+            foreach (string unfinished in new[] { "settings\n1\n2\n1\n", "settings\n2\n", "settings\n3\n", "settings\n3\nY\n10\n" })
+            {
+                TestSupport.RunConsole(folder, string.Empty, unfinished);
+            }
         }
 
         [Fact]

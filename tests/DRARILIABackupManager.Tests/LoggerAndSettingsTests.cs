@@ -23,6 +23,7 @@ namespace DRARILIABackupManager.Tests
             {
                 logger.AddToLog(cases[i].Item1, "message {0}", i);
             }
+            ((ILogger)logger).AddToLog(LogLevel.Warning, "file '/data/a{1}.txt'");
             logger.CloseLog();
 
             string log = File.ReadAllText(Path.Combine(folder, string.Format("{0:yyyy_MM_dd}.log", DateTime.Now)));
@@ -30,6 +31,7 @@ namespace DRARILIABackupManager.Tests
             {
                 Assert.Matches("(?m)^" + cases[i].Item2 + @" \d\d:\d\d:\d\d: message " + i + @"\r?$", log);
             }
+            Assert.Contains("file '/data/a{1}.txt'", log);
         }
 
         [Fact]

@@ -129,7 +129,7 @@ namespace DRARILIA.BackupManagerConsole.Menu
         private void BackupHelper_ExtractProgress(object sender, ZipProgressEventArgs e)
         {
             DrawMessage(string.Format("Extracting: {0:00}% done", e.Percent), true);
-            if (e.Percent >= 100) DrawMessage(string.Empty, false);
+            if (e.Percent >= 100) DrawMessage(" ", false);
         }
 
         #region private helper methods

@@ -40,6 +40,12 @@ namespace DRARILIA.BackupManagerConsole.Menu
                 Helper.DisplaySeperator();
 
                 string tmp = Console.ReadLine();
+                if (tmp == null)
+                {
+                    // End of input: nothing more can be typed.
+                    programStopped = true;
+                    continue;
+                }
                 if (!string.IsNullOrEmpty(tmp))
                 {
                     if (tmp.Contains(" "))

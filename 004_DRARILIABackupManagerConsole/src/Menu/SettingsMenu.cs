@@ -74,6 +74,7 @@ namespace DRARILIA.BackupManagerConsole.Menu
                 }
 
                 string input = Console.ReadLine();
+                if (input == null) break; // end of input
                 int sel;
 
                 if (int.TryParse(input, out sel))
@@ -125,7 +126,9 @@ namespace DRARILIA.BackupManagerConsole.Menu
                                     }
 
                                     int filesSel;
-                                    if (int.TryParse(Console.ReadLine(), out filesSel))
+                                    string filesInput = Console.ReadLine();
+                                    if (filesInput == null) break; // end of input
+                                    if (int.TryParse(filesInput, out filesSel))
                                     {
                                         if (filesSel > 0 && filesSel < (anySelected ? 4 : 3))
                                         {
@@ -181,7 +184,9 @@ namespace DRARILIA.BackupManagerConsole.Menu
                                                     {
                                                         Console.WriteLine("Enter number of file to remove; 0 to exit.");
                                                         int removeNum;
-                                                        if (int.TryParse(Console.ReadLine(), out removeNum))
+                                                        string removeInput = Console.ReadLine();
+                                                        if (removeInput == null) break; // end of input
+                                                        if (int.TryParse(removeInput, out removeNum))
                                                         {
                                                             if (removeNum == 0) break;
                                                             if (removeNum > 0 && removeNum <= Settings.Files.Count)
@@ -190,7 +195,7 @@ namespace DRARILIA.BackupManagerConsole.Menu
                                                                 do
                                                                 {
                                                                     Console.WriteLine("Really remove '{0}'? Y/N", Settings.Files[removeNum - 1]);
-                                                                    userInput = Console.ReadLine().ToUpper();
+                                                                    userInput = (Console.ReadLine() ?? "N").ToUpper();
                                                                     if (userInput == "Y")
                                                                     {
                                                                         Helper.LogHelper(LogLevel.DEBUG, string.Format("User: Removed file/directory '{0}' from backup.", Settings.Files[removeNum - 1]));
@@ -226,7 +231,7 @@ namespace DRARILIA.BackupManagerConsole.Menu
                                 while (true)
                                 {
                                     Console.WriteLine("Enter destination (enter nothing to cancel):");
-                                    string userInput = Console.ReadLine();
+                                    string userInput = Console.ReadLine() ?? string.Empty;
                                     userInput = userInput.Trim();
                                     if (string.IsNullOrEmpty(userInput))
                                     {
@@ -262,7 +267,7 @@ namespace DRARILIA.BackupManagerConsole.Menu
                                 do
                                 {
                                     Console.WriteLine("Toggle? Y/N");
-                                    input2 = Console.ReadLine().ToUpper();
+                                    input2 = (Console.ReadLine() ?? "N").ToUpper();
                                     if (input2 == "Y")
                                     {
                                         Settings.UseEncryption = !Settings.UseEncryption;
@@ -353,6 +358,7 @@ namespace DRARILIA.BackupManagerConsole.Menu
                                 {
                                     Helper.LogHelper(LogLevel.DEBUG, "User: Canceled.");
                                 }
+                                selectFrm.Dispose();
                                 break;
                             case 7: //saved file types for restore
                                 logger.AddToLog(LogLevel.DEBUG, "User: Select default files for restore..");
@@ -369,6 +375,7 @@ namespace DRARILIA.BackupManagerConsole.Menu
                                 {
                                     Helper.LogHelper(LogLevel.DEBUG, "User: Canceled.");
                                 }
+                                selectFrmR.Dispose();
                                 break;
                             case 8: // save
                                 if (changed)
@@ -377,12 +384,12 @@ namespace DRARILIA.BackupManagerConsole.Menu
                                     if (Settings.Save(logger))
                                     {
                                         Helper.LogHelper(LogLevel.DEBUG, "Successfully saved!");
+                                        changed = false;
                                     }
                                     else
                                     {
                                         Helper.LogHelper(LogLevel.DEBUG, "Unable to save. Check log for details.");
                                     }
-                                    changed = false;
                                 }
                                 else
                                 {
@@ -396,7 +403,7 @@ namespace DRARILIA.BackupManagerConsole.Menu
                                     do
                                     {
                                         Console.WriteLine("Discard all changes? Y/N?");
-                                        ui = Console.ReadLine().ToUpper();
+                                        ui = (Console.ReadLine() ?? "N").ToUpper();
                                         if (ui == "Y")
                                         {
                                             exit = true;

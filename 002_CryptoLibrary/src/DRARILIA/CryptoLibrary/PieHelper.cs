@@ -92,16 +92,18 @@ namespace DRARILIA.CryptoLibrary
 
                     byte[] data = new byte[SPLIT_SIZE];
                     FileStream fout = new FileStream(encryptedFile, FileMode.Create);
-                    FileStream reader = new FileStream(normalFile, FileMode.Open);
-                    string md5Checksum = GetCheckSum(reader);
-                    reader.Seek(0, SeekOrigin.Begin);
+                    FileStream reader = null;
                     bool error = false;
                     try
                     {
+                        reader = new FileStream(normalFile, FileMode.Open);
+                        string md5Checksum = GetCheckSum(reader);
+                        reader.Seek(0, SeekOrigin.Begin);
                         while (true)
                         {
                             int dataRead = reader.Read(data, 0, data.Length);
-                            if (dataRead == 0)
+                            // An empty file still gets its header and one encrypted block.
+                            if (dataRead == 0 && currentEncryptedBlock > 0)
                             {
                                 reader.Close();
                                 reader = null;
@@ -249,7 +251,7 @@ namespace DRARILIA.CryptoLibrary
                 int progress = (int)sender;
                 if (EncryptionProgress != null)
                 {
-                    EncryptionProgress((int)((progress / 100.0f) * (int)((((float)this.currentEncryptedBlock / (float)this.totalEncryptedBlockCount) * 100))), e);
+                    EncryptionProgress((int)(((this.currentEncryptedBlock - 1) + progress / 100.0f) / this.totalEncryptedBlockCount * 100), e);
                 }
             }
         }
@@ -276,8 +278,8 @@ namespace DRARILIA.CryptoLibrary
                     LogWrapper(LogLevel.Info, string.Format("Decrypting file '{0}'..", encryptedFile));
                     FileInfo fileInfo = new FileInfo(encryptedFile);
 
-                    FileStream fout = new FileStream(goalLocation, FileMode.Create);
                     FileStream reader = new FileStream(encryptedFile, FileMode.Open);
+                    FileStream fout = new FileStream(goalLocation, FileMode.Create);
 
                     byte[] data = new byte[HEADER_INFORMATION_SIZE_IN_BYTES];
                     int headerRead = reader.Read(data, 0, data.Length);
@@ -319,6 +321,7 @@ namespace DRARILIA.CryptoLibrary
                                 else
                                 {
                                     LogWrapper(LogLevel.Critical, "Unable to retrieve blocksize. Cannot process file..");
+                                    error = true;
                                     return false;
                                 }
                             }
@@ -332,6 +335,7 @@ namespace DRARILIA.CryptoLibrary
                             else
                             {
                                 LogWrapper(LogLevel.Critical, "Unable to retrieve next block size!");
+                                error = true;
                                 return false;
                             }
 
@@ -452,7 +456,7 @@ namespace DRARILIA.CryptoLibrary
                 int progress = (int)sender;
                 if (DecryptionProgress != null)
                 {
-                    DecryptionProgress((int)((progress / 100.0f) * (int)((((float)this.currentDecryptedBlock / (float)this.totalDecryptedBlockCount) * 100))), e);
+                    DecryptionProgress((int)(((this.currentDecryptedBlock - 1) + progress / 100.0f) / this.totalDecryptedBlockCount * 100), e);
                 }
             }
         }

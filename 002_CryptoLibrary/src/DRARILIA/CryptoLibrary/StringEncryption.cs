@@ -18,7 +18,7 @@ namespace DRARILIA.CryptoLibrary {
 
             AesHelper aesHelper = new AesHelper();
 
-            byte[] decrypted = aesHelper.Decrypt(bytes, dataToDecrypt.Length, password, salt, iterations);
+            byte[] decrypted = aesHelper.Decrypt(bytes, bytes.Length, password, salt, iterations);
 
             return Encoding.UTF8.GetString(decrypted, 0, decrypted.Length);
         }
