@@ -83,9 +83,9 @@ namespace DRARILIA.BackupManagerConsole.Menu
 
                     if (sel >= 0 && sel < entries.Length)
                     {
-                        switch (sel)
+                        switch ((SettingsEntry)sel)
                         {
-                            case 0: //Select files to backup
+                            case SettingsEntry.FilesToBackup:
                                 logger.AddToLog(LogLevel.DEBUG, "User: Select files for backup..");
                                 
                                 bool filesExit = false;
@@ -224,7 +224,7 @@ namespace DRARILIA.BackupManagerConsole.Menu
                                     }
                                 }
                                 break;
-                            case 1://destination
+                            case SettingsEntry.Destination:
                                 logger.AddToLog(LogLevel.DEBUG, "User: Select destination");
                                 Console.WriteLine("Current destination: '{0}'", Directory.Exists(Settings.Destination) ? Settings.Destination : "{none}");
 
@@ -259,7 +259,7 @@ namespace DRARILIA.BackupManagerConsole.Menu
                                     }
                                 }
                                 break;
-                            case 2: //encryption
+                            case SettingsEntry.Encryption:
                                 logger.AddToLog(LogLevel.DEBUG, "User: Toggle encryption");
                                 Console.WriteLine("Encryption is {0}", Settings.UseEncryption ? "on" : "off");
 
@@ -278,7 +278,7 @@ namespace DRARILIA.BackupManagerConsole.Menu
                                     }
                                 } while (input2 != "N");
                                 break;
-                            case 3: //password
+                            case SettingsEntry.Password:
                                 logger.AddToLog(LogLevel.DEBUG, "User: New password");
                                 Console.WriteLine("Current password: {0}", string.IsNullOrEmpty(Settings.Password) ? "{none}" : "********");
                                 if (!Settings.UseEncryption) Console.WriteLine("Encryption is off, in order to let this setting have an effect, you need to turn encryption on.");
@@ -293,7 +293,7 @@ namespace DRARILIA.BackupManagerConsole.Menu
                                 else
                                     Helper.LogHelper(LogLevel.DEBUG, "User: Aborted password change.");
                                 break;
-                            case 4: //salt
+                            case SettingsEntry.Salt:
                                 logger.AddToLog(LogLevel.DEBUG, "User: New salt");
                                 Console.WriteLine("Current salt: {0}", string.IsNullOrEmpty(Settings.Salt) ? "{none}" : "********");
                                 if (!Settings.UseEncryption) Console.WriteLine("Encryption is off, in order to let this setting have an effect, you need to turn encryption on.");
@@ -308,7 +308,7 @@ namespace DRARILIA.BackupManagerConsole.Menu
                                 else
                                     Helper.LogHelper(LogLevel.DEBUG, "User: Aborted salt change.");
                                 break;
-                            case 5: //iterations
+                            case SettingsEntry.Iterations:
                                 logger.AddToLog(LogLevel.DEBUG, "User: Change iterations");
                                 Console.WriteLine("Current iteration count: {0}", Settings.Iterations < 1 ? 1 : Settings.Iterations);
                                 if (!Settings.UseEncryption) Console.WriteLine("Encryption is off, in order to let this setting have an effect, you need to turn encryption on.");
@@ -343,7 +343,7 @@ namespace DRARILIA.BackupManagerConsole.Menu
                                     }
                                 }
                                 break;
-                            case 6: //saved file types for backup
+                            case SettingsEntry.DefaultForBackup: //saved file types for backup
                                 logger.AddToLog(LogLevel.DEBUG, "User: Select default files for backup..");
                                 SelectScreen selectFrm = new SelectScreen(logger, SelectScreen.BackupType.BACKUP);
                                 selectFrm.SelectDefaultFiles();
@@ -360,7 +360,7 @@ namespace DRARILIA.BackupManagerConsole.Menu
                                 }
                                 selectFrm.Dispose();
                                 break;
-                            case 7: //saved file types for restore
+                            case SettingsEntry.DefaultForRestore: //saved file types for restore
                                 logger.AddToLog(LogLevel.DEBUG, "User: Select default files for restore..");
                                 SelectScreen selectFrmR = new SelectScreen(logger, SelectScreen.BackupType.RESTORE);
                                 selectFrmR.SelectDefaultFiles();
@@ -377,7 +377,7 @@ namespace DRARILIA.BackupManagerConsole.Menu
                                 }
                                 selectFrmR.Dispose();
                                 break;
-                            case 8: // save
+                            case SettingsEntry.Save:
                                 if (changed)
                                 {
                                     logger.AddToLog(LogLevel.DEBUG, "Attempting save..");
@@ -396,7 +396,7 @@ namespace DRARILIA.BackupManagerConsole.Menu
                                     Helper.LogHelper(LogLevel.DEBUG, "No changes to save..");
                                 }
                                 break;
-                            case 9: // exit
+                            case SettingsEntry.Exit:
                                 if (changed)
                                 {
                                     string ui;
