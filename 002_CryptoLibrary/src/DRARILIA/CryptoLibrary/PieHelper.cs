@@ -8,11 +8,7 @@ namespace DRARILIA.CryptoLibrary
     public class PieHelper
     {
         private const int SPLIT_SIZE = 52428800;
-        private int HEADER_INFORMATION_SIZE_IN_BYTES
-        {
-            get { return 36; }
-            set { }
-        }
+        private const int HEADER_INFORMATION_SIZE_IN_BYTES = 36;
 
         internal static bool IsInitialized;
 
@@ -72,12 +68,12 @@ namespace DRARILIA.CryptoLibrary
 
         public bool Encrypt(ILogger logger, string normalFile, string encryptedFile, string password = "", string salt = "", int iterations = 1)
         {
-            AesHelper rijndael = new AesHelper();
+            AesHelper aesHelper = new AesHelper();
             try
             {
                 logger.AddToLog(LogLevel.Info, "Encrypt..");
-                rijndael.MessageOutput += new EventHandler<MessageOutputEventArgs>(RijndaelHelper_MessageOutput);
-                rijndael.EncryptionProgress += new EventHandler(rijndael_EncryptionProgress);
+                aesHelper.MessageOutput += new EventHandler<MessageOutputEventArgs>(AesHelper_MessageOutput);
+                aesHelper.EncryptionProgress += new EventHandler(aesHelper_EncryptionProgress);
                 if (Sierra.Storage.File.Exists(Location.Local, normalFile) && CanCreateFile(logger, encryptedFile))
                 {
                     LogWrapper(LogLevel.Info, string.Format("Encrypting file '{0}'..", normalFile));
@@ -117,7 +113,7 @@ namespace DRARILIA.CryptoLibrary
                                 LogWrapper(LogLevel.Info, string.Format("Encrypting part {0}/{1}", currentEncryptedBlock, totalEncryptedBlockCount));
                             }
                             
-                            byte[] encrypted = rijndael.Encrypt(data, dataRead, password, salt, iterations);
+                            byte[] encrypted = aesHelper.Encrypt(data, dataRead, password, salt, iterations);
                             if (encrypted == null)
                             {
                                 error = true;
@@ -173,8 +169,8 @@ namespace DRARILIA.CryptoLibrary
             }
             finally
             {
-                rijndael.MessageOutput -= new EventHandler<MessageOutputEventArgs>(RijndaelHelper_MessageOutput);
-                rijndael.EncryptionProgress -= new EventHandler(rijndael_EncryptionProgress);
+                aesHelper.MessageOutput -= new EventHandler<MessageOutputEventArgs>(AesHelper_MessageOutput);
+                aesHelper.EncryptionProgress -= new EventHandler(aesHelper_EncryptionProgress);
             }
         }
 
@@ -244,7 +240,7 @@ namespace DRARILIA.CryptoLibrary
         /// </summary>
         public event EventHandler EncryptionProgress;
 
-        void rijndael_EncryptionProgress(object sender, EventArgs e)
+        void aesHelper_EncryptionProgress(object sender, EventArgs e)
         {
             if (sender is int)
             {
@@ -268,11 +264,11 @@ namespace DRARILIA.CryptoLibrary
         /// <returns></returns>
         public bool Decrypt(ILogger logger, string encryptedFile, string goalLocation, string password = "", string salt = "", int iterations = 1)
         {
-            AesHelper rijndael = new AesHelper();
+            AesHelper aesHelper = new AesHelper();
             try
             {
-                rijndael.MessageOutput += new EventHandler<MessageOutputEventArgs>(RijndaelHelper_MessageOutput);
-                rijndael.DecryptionProgress += new EventHandler(rijndael_DecryptionProgress);
+                aesHelper.MessageOutput += new EventHandler<MessageOutputEventArgs>(AesHelper_MessageOutput);
+                aesHelper.DecryptionProgress += new EventHandler(aesHelper_DecryptionProgress);
                 if (Sierra.Storage.File.Exists(Location.Local, encryptedFile) && CanCreateFile(logger, goalLocation))
                 {
                     LogWrapper(LogLevel.Info, string.Format("Decrypting file '{0}'..", encryptedFile));
@@ -330,7 +326,7 @@ namespace DRARILIA.CryptoLibrary
                             {
                                 // A block can never hold more bytes than are left in the file.
                                 long remaining = Math.Max(0L, reader.Length - reader.Position);
-                                data = new byte[(int)Math.Min((long)blockSize, remaining)];
+                                data = new byte[(int)Math.Min(blockSize, remaining)];
                             }
                             else
                             {
@@ -354,7 +350,7 @@ namespace DRARILIA.CryptoLibrary
                                 LogWrapper(LogLevel.Info, string.Format("Decrypting part {0}/{1}", currentDecryptedBlock, totalDecryptedBlockCount));
                             }
 
-                            byte[] decrypted = rijndael.Decrypt(data, dataRead, password, salt, iterations);
+                            byte[] decrypted = aesHelper.Decrypt(data, dataRead, password, salt, iterations);
                             if (decrypted == null)
                             {
                                 error = true;
@@ -406,8 +402,8 @@ namespace DRARILIA.CryptoLibrary
             }
             finally
             {
-                rijndael.MessageOutput -= new EventHandler<MessageOutputEventArgs>(RijndaelHelper_MessageOutput);
-                rijndael.DecryptionProgress -= new EventHandler(rijndael_DecryptionProgress);
+                aesHelper.MessageOutput -= new EventHandler<MessageOutputEventArgs>(AesHelper_MessageOutput);
+                aesHelper.DecryptionProgress -= new EventHandler(aesHelper_DecryptionProgress);
             }
         }
 
@@ -429,10 +425,8 @@ namespace DRARILIA.CryptoLibrary
                 version = 0;
                 return false;
             }
-            byte[] raw = new byte[HEADER_INFORMATION_SIZE_IN_BYTES];
-            Array.Copy(data, 0, raw, 0, raw.Length);
-            version = BitConverter.ToInt32(raw, 0);
-            md5Checksum = System.Text.Encoding.UTF8.GetString(raw, 4, raw.Length - 4);
+            version = BitConverter.ToInt32(data, 0);
+            md5Checksum = System.Text.Encoding.UTF8.GetString(data, 4, data.Length - 4);
             if (md5Checksum == null || md5Checksum.Length != 32)
             {
                 logger.AddToLog(LogLevel.Critical, "Checksum invalid!");
@@ -449,7 +443,7 @@ namespace DRARILIA.CryptoLibrary
         /// </summary>
         public event EventHandler DecryptionProgress;
 
-        void rijndael_DecryptionProgress(object sender, EventArgs e)
+        void aesHelper_DecryptionProgress(object sender, EventArgs e)
         {
             if (sender is int)
             {
@@ -474,7 +468,7 @@ namespace DRARILIA.CryptoLibrary
             }
         }
 
-        private void RijndaelHelper_MessageOutput(object sender, MessageOutputEventArgs e)
+        private void AesHelper_MessageOutput(object sender, MessageOutputEventArgs e)
         {
             LogWrapper(e.LogLevel, e.Message);
         }
