@@ -123,8 +123,8 @@ namespace DRARILIA.BackupManagerCore
 						logger.AddToLog(LogLevel.Info, "Encrypt file {0}/{1}", i + 1, zipFiles.Count);
 						string encryptedFile = Path.Combine(outputDirForEncryption, zipFiles[i].Name.Substring(0, zipFiles[i].Name.Length - zipFiles[i].Extension.Length) + ".pie");
 
-						MinEncryptionValue = 50 + (int)(((float)i / (float)zipFiles.Count) * 50);
-						MaxEncryptionValue = 50 + (int)((((float)i + 1) / (float)zipFiles.Count) * 50);
+						MinEncryptionValue = 50 + (int)((float)i / zipFiles.Count * 50);
+						MaxEncryptionValue = 50 + (int)((float)(i + 1) / zipFiles.Count * 50);
 						if (!helper.Encrypt(logger, zipFiles[i].FullName, encryptedFile, Settings.Password, Settings.Salt, Settings.Iterations))
 						{
 							LogWrapper(LogLevel.Info, string.Format("Failed to encrypt file '{0}'.", zipFiles[i].FullName));
@@ -194,7 +194,7 @@ namespace DRARILIA.BackupManagerCore
 					if (MinEncryptionValue != MaxEncryptionValue)
 					{
 						int percent = (int)sender;
-						ReportProgress(MinEncryptionValue + (int)(((float)MaxEncryptionValue - (float)MinEncryptionValue) * ((float)percent / (float)100)));
+						ReportProgress(MinEncryptionValue + (int)((MaxEncryptionValue - MinEncryptionValue) * (percent / 100f)));
 					}
 				}
 			}
@@ -212,7 +212,7 @@ namespace DRARILIA.BackupManagerCore
 		{
 			if (e.Percent >= 100)
 			{
-				ReportProgress((int)(((float)CurrentSavedZipFile++ / (float)TotalZipFileCountToSave) * 100));
+				ReportProgress((int)((float)CurrentSavedZipFile++ / TotalZipFileCountToSave * 100));
 			}
 			if (SaveProgress != null)
 			{
@@ -373,18 +373,18 @@ namespace DRARILIA.BackupManagerCore
 					if (zipfiles[i].Extension.Equals(".pie"))
 					{
 						decrypted = true;
-						string encryptedFile = Path.Combine(tempPath, zipfiles[i].Name.Substring(0, zipfiles[i].Name.Length - zipfiles[i].Extension.Length) + ".zip");
+						string decryptedFile = Path.Combine(tempPath, zipfiles[i].Name.Substring(0, zipfiles[i].Name.Length - zipfiles[i].Extension.Length) + ".zip");
 
-						MinDecryptionValue = (int)(((float)i / (float)zipfiles.Count) * 50);
-						MaxDecryptionValue = (int)(((((float)i + 1) / (float)zipfiles.Count) * 50));
-						if (!helper.Decrypt(logger, zipfiles[i].FullName, encryptedFile, Settings.Password, Settings.Salt, Settings.Iterations))
+						MinDecryptionValue = (int)((float)i / zipfiles.Count * 50);
+						MaxDecryptionValue = (int)((float)(i + 1) / zipfiles.Count * 50);
+						if (!helper.Decrypt(logger, zipfiles[i].FullName, decryptedFile, Settings.Password, Settings.Salt, Settings.Iterations))
 						{
 							LogWrapper(LogLevel.Warning, string.Format("Failed to decrypt file'{0}'.", zipfiles[i].FullName));
 							zipfiles[i] = null; // Prevent extraction from happening
 						}
 						else
 						{
-							zipfiles[i] = new FileInfo(encryptedFile);
+							zipfiles[i] = new FileInfo(decryptedFile);
 						}
 					}
 				}
@@ -463,7 +463,7 @@ namespace DRARILIA.BackupManagerCore
 				if (MinDecryptionValue != MaxDecryptionValue)
 				{
 					int percent = (int)sender;
-					ReportProgress(MinDecryptionValue + (int)(((float)MaxDecryptionValue - (float)MinDecryptionValue) * ((float)percent / (float)100)));
+					ReportProgress(MinDecryptionValue + (int)((MaxDecryptionValue - MinDecryptionValue) * (percent / 100f)));
 				}
 			}
 		}
@@ -479,7 +479,7 @@ namespace DRARILIA.BackupManagerCore
 		{
 			if (e.Percent >= 100)
 			{
-				ReportProgress(50 + (int)(((float)CurrentExtractedZipFile++ / (float)TotalZipFileCountToExtract) * 50));
+				ReportProgress(50 + (int)((float)CurrentExtractedZipFile++ / TotalZipFileCountToExtract * 50));
 			}
 			if (ExtractProgress != null)
 			{
@@ -674,9 +674,7 @@ namespace DRARILIA.BackupManagerCore
 		{
 			string rand = Guid.NewGuid().ToString();
 			DateTime dt = DateTime.Now;
-			string retVal = Path.Combine(
-				new string[]{
-						Path.GetTempPath() + (string.Format("DRARILIA.BackupManager.Core_{0}_{1:00}_{2:00}-{3:00}.{4:00}.{5:00}.{6:00}_{7}", 
+			string retVal = Path.Combine(Path.GetTempPath(), string.Format("DRARILIA.BackupManager.Core_{0}_{1:00}_{2:00}-{3:00}.{4:00}.{5:00}.{6:00}_{7}", 
 						dt.Year,
 						dt.Month,
 						dt.Day,
@@ -684,8 +682,7 @@ namespace DRARILIA.BackupManagerCore
 						dt.Minute,
 						dt.Second,
 						dt.Millisecond,
-						rand))
-				});
+						rand));
 			if (!Directory.Exists(retVal))
 			{
 				Directory.CreateDirectory(retVal);
