@@ -13,9 +13,9 @@ namespace DRARILIA.BackupManagerCore.Configuration
     /// </summary>
     public class Settings
     {
-        private static readonly string p = "PASSWORD_PLACEHOLDER";
-        private static readonly string s = "SALT_PLACEHOLDER";
-        private static readonly int it = 3;
+        private static readonly string filePassword = "PASSWORD_PLACEHOLDER";
+        private static readonly string fileSalt = "SALT_PLACEHOLDER";
+        private static readonly int fileIterations = 3;
         private static SettingsData settings = new SettingsData();
         public static string path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), AppDomain.CurrentDomain.FriendlyName + ".dat");
 
@@ -92,7 +92,7 @@ namespace DRARILIA.BackupManagerCore.Configuration
             {
                 AesHelper h = new AesHelper();
                 byte[] data = File.ReadAllBytes(path);
-                settings = (SettingsData)ByteArrayToClass(h.Decrypt(data, data.Length, p, s, it));
+                settings = (SettingsData)ByteArrayToClass(h.Decrypt(data, data.Length, filePassword, fileSalt, fileIterations));
 
                 if (settings.CachedBackup == null)
                 {
@@ -135,7 +135,7 @@ namespace DRARILIA.BackupManagerCore.Configuration
             {
                 AesHelper h = new AesHelper();
                 byte[] data = ToByteArray(settings);
-                File.WriteAllBytes(path, h.Encrypt(data, data.Length, p, s, it));
+                File.WriteAllBytes(path, h.Encrypt(data, data.Length, filePassword, fileSalt, fileIterations));
                 return true;
             }
             catch (Exception err)
