@@ -259,7 +259,7 @@ namespace DRARILIA.HelperLib
             return (string.Format("{0:00}:{1:00}:{2:00}", tmp.Hour, tmp.Minute, tmp.Second));
         }
 
-        private static object lockObject = new StackFrame();
+        private static object lockObject = new object();
         private bool logIsOpen = false;
 
         public enum LoggerType { DayBased, InstanceOriented, File = InstanceOriented };
