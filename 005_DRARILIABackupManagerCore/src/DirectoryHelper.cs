@@ -39,13 +39,13 @@ namespace DRARILIA.BackupManagerCore
                 if (searchPattern.Contains("|"))
                 {
                     string[] search = searchPattern.Split('|');
-                    List<string> tmp = new List<string>();
-                    string[] tmptmp;
+                    List<string> result = new List<string>();
+                    string[] matches;
                     for (int i = 0; i < search.Length; i++)
                     {
                         if (!string.IsNullOrEmpty(search[i]))
                         {
-                            tmptmp = Directory.GetFiles(path, search[i]);
+                            matches = Directory.GetFiles(path, search[i]);
                         }
                         else
                         {
@@ -54,18 +54,18 @@ namespace DRARILIA.BackupManagerCore
                             // patterns.
                             return Directory.GetFiles(path);
                         }
-                        for (int j = 0; j < tmptmp.Length; j++)
+                        for (int j = 0; j < matches.Length; j++)
                         {
                             // A file matching several patterns is added once, and the list keeps
                             // the order of first match, pattern by pattern.
-                            if (!tmp.Contains(tmptmp[j]))
+                            if (!result.Contains(matches[j]))
                             {
-                                tmp.Add(tmptmp[j]);
+                                result.Add(matches[j]);
                             }
                         }
                     }
 
-                    return tmp.ToArray();
+                    return result.ToArray();
                 }
                 else
                 {
